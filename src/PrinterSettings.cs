@@ -181,7 +181,7 @@ namespace WELROFEN.SpreadDXNet
             {
                 // 14 is DM_IN_BUFFER | DM_IN_PROMPT | DM_OUT_BUFFER, reading and writing the same
                 // buffer.
-                DocumentProperties(parentHwnd, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14);
+                DocumentProperties((IntPtr)parentHwnd, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14);
             }
 
             //Now only the driver knows the private content of the driver.
