@@ -12,7 +12,8 @@ namespace WELROFEN.SpreadDXNet
     {
         /// <summary>
         /// These fields carry state from GetPrinterSettings into ChangePrinterSettings, so both
-        /// must run on the same instance in that order.
+        /// must run on the same instance in that order. GetPrinterSettings leaves the handle and
+        /// buffers open only while gKeepPrinter is set; ReleasePrinter closes and frees them.
         /// </summary>
         private IntPtr gPrinter;
         private PRINTER_DEFAULTS gPrinterValues;
@@ -27,6 +28,7 @@ namespace WELROFEN.SpreadDXNet
         private int gIntError;
         private int gNTemporary;
         private IntPtr gDevModeData;
+        private bool gKeepPrinter;
 
         private const int DM_DUPLEX = 0x1000;
         /// <summary>
@@ -83,7 +85,8 @@ namespace WELROFEN.SpreadDXNet
         public bool ChangePrinterSettings(string iPrinterName, DEVMODE devMode, bool showPrinterPrefDialog)
         {
             // GetPrinterSettings must run first: it opens gPrinter and fills gPInfo, gDevModeData
-            // and gPtrPrinterInfo, which every later step here uses.
+            // and gPtrPrinterInfo, which every later step here uses, and keeps them open for it.
+            gKeepPrinter = true;
             gDevMode = this.GetPrinterSettings(iPrinterName);
 
             //Apply our settings to the printer
@@ -115,8 +118,13 @@ namespace WELROFEN.SpreadDXNet
             if (showPrinterPrefDialog)
             {
                 // 14 is DM_IN_BUFFER (8) | DM_IN_PROMPT (4) | DM_OUT_BUFFER (2); input and output
-                // are the same buffer, so the user's choices overwrite it in place.
-                DocumentProperties(System.IntPtr.Zero, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14);
+                // are the same buffer, so the user's choices overwrite it in place. Only IDOK (1)
+                // confirms them: on cancel or a driver failure nothing is written.
+                if (DocumentProperties(System.IntPtr.Zero, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14) != 1)
+                {
+                    ReleasePrinter();
+                    return false;
+                }
             }
 
             //Now only the driver knows the private content of the driver.
@@ -133,16 +141,13 @@ namespace WELROFEN.SpreadDXNet
             {
                 // if not..
                 gLastError = Marshal.GetLastWin32Error();
+                ReleasePrinter();
                 throw new System.ComponentModel.Win32Exception(gLastError);
             }
 
-            //Close the printer handle
-            if (gPrinter != IntPtr.Zero)
-            {
-                // The handle opened by GetPrinterSettings is released here, so each call opens and
-                // closes its own.
-                ClosePrinter(gPrinter);
-            }
+            // The handle and buffers kept by GetPrinterSettings are released here, so each call
+            // opens and closes its own.
+            ReleasePrinter();
 
             //Finished..
             return Convert.ToBoolean(gNRet);
@@ -153,6 +158,7 @@ namespace WELROFEN.SpreadDXNet
         /// </summary>
         public bool ChangePrinterSettings(string iPrinterName, DEVMODE devMode, bool showPrinterPrefDialog, int parentHwnd)
         {
+            gKeepPrinter = true;
             gDevMode = this.GetPrinterSettings(iPrinterName);
 
             //Apply our settings to the printer
@@ -180,8 +186,12 @@ namespace WELROFEN.SpreadDXNet
             if (showPrinterPrefDialog)
             {
                 // 14 is DM_IN_BUFFER | DM_IN_PROMPT | DM_OUT_BUFFER, reading and writing the same
-                // buffer.
-                DocumentProperties((IntPtr)parentHwnd, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14);
+                // buffer; anything but IDOK (1) writes nothing.
+                if (DocumentProperties((IntPtr)parentHwnd, gPrinter, iPrinterName, gDevModeData, gPInfo.pDevMode, 14) != 1)
+                {
+                    ReleasePrinter();
+                    return false;
+                }
             }
 
             //Now only the driver knows the private content of the driver.
@@ -196,22 +206,21 @@ namespace WELROFEN.SpreadDXNet
             {
                 // if not..
                 gLastError = Marshal.GetLastWin32Error();
+                ReleasePrinter();
                 throw new System.ComponentModel.Win32Exception(gLastError);
             }
 
-            //Close the printer handle
-            if (gPrinter != IntPtr.Zero)
-            {
-                ClosePrinter(gPrinter);
-            }
+            //Close the printer handle and free the buffers
+            ReleasePrinter();
 
             //Finished..
             return Convert.ToBoolean(gNRet);
         }
 
         /// <summary>
-        /// Opens the printer and leaves the handle and buffers in the fields for
-        /// ChangePrinterSettings; returns a copy of the current DEVMODE.
+        /// Opens the printer and returns a copy of the current DEVMODE. The handle and buffers
+        /// stay in the fields for ChangePrinterSettings, which sets gKeepPrinter; otherwise they
+        /// are released before returning, as on every failure.
         /// </summary>
         public DEVMODE GetPrinterSettings(string PrinterName)
         {
@@ -231,6 +240,7 @@ namespace WELROFEN.SpreadDXNet
                 /* Failed, get last error for this */
 
                 gLastError = Marshal.GetLastWin32Error();
+                ReleasePrinter();
                 throw new System.ComponentModel.Win32Exception(gLastError);
             }
 
@@ -243,6 +253,7 @@ namespace WELROFEN.SpreadDXNet
             {
                 // The size query fails by design and reports the needed size; a size of zero or
                 // less leaves nothing to allocate.
+                ReleasePrinter();
                 throw new System.Exception("Unable to allocate memory");
             }
 
@@ -260,6 +271,7 @@ namespace WELROFEN.SpreadDXNet
             {
                 /* Get last Error */
                 gLastError = Marshal.GetLastWin32Error();
+                ReleasePrinter();
                 throw new System.ComponentModel.Win32Exception(gLastError);
 
             }
@@ -289,7 +301,7 @@ namespace WELROFEN.SpreadDXNet
                 if ((DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gPtrDevMode, PtrZero, DmOut) < 0) || (gPtrDevMode == System.IntPtr.Zero))
                 {
                     /* failed to get the information. */
-
+                    ReleasePrinter();
                     throw new System.Exception("Cannot get DEVMODE data");
                 }
                 gPInfo.pDevMode = gPtrDevMode;
@@ -306,12 +318,35 @@ namespace WELROFEN.SpreadDXNet
             if (gNRet == 0 || gPrinter == System.IntPtr.Zero)
             {
                 gLastError = Marshal.GetLastWin32Error();
+                ReleasePrinter();
                 throw new System.ComponentModel.Win32Exception(gLastError);
+            }
+
+            if (!gKeepPrinter)
+            {
+                ReleasePrinter();
             }
 
             // The returned value is a copy; changes to it reach the printer only through
             // ChangePrinterSettings, which writes back into gDevModeData.
             return TmpDec;
+        }
+
+        /// <summary>
+        /// Closes the printer handle and frees the buffers GetPrinterSettings allocated, including
+        /// the DEVMODE fetched when level 9 returned none; clears gKeepPrinter.
+        /// </summary>
+        private void ReleasePrinter()
+        {
+            if (gPrinter != IntPtr.Zero)
+            {
+                ClosePrinter(gPrinter);
+            }
+            Marshal.FreeHGlobal(gPtrPrinterInfo);
+            Marshal.FreeHGlobal(gDevModeData);
+            Marshal.FreeCoTaskMem(gPtrDevMode);
+            gPrinter = gPtrPrinterInfo = gDevModeData = gPtrDevMode = IntPtr.Zero;
+            gKeepPrinter = false;
         }
     }
 }
