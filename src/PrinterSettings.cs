@@ -280,25 +280,20 @@ namespace WELROFEN.SpreadDXNet
             /* Copy the buffer into the PRINTER_INFO_9 structure */
             gPInfo = (PRINTER_INFO_9)Marshal.PtrToStructure(gPtrPrinterInfo, typeof(PRINTER_INFO_9));
 
-            IntPtr NullPoint = IntPtr.Zero;
-
             // Level 9 can return no DEVMODE pointer; the driver's own DEVMODE is fetched instead.
             if (gPInfo.pDevMode == System.IntPtr.Zero)
             {
                 // With null buffers and mode 0 DocumentProperties returns the size in bytes a full
                 // DEVMODE needs, private data included.
-                IntPtr PtrZero = System.IntPtr.Zero;
                 //* get the the SIZE we need to create gPtrDevMode variable*/
-                gSizeOfDevMode = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, PtrZero, PtrZero, 0);
+                gSizeOfDevMode = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, System.IntPtr.Zero, System.IntPtr.Zero, 0);
 
                 /* Allocate memory for DEVMODE structure, allocating is the only thing it is doing*/
                 gPtrDevMode = Marshal.AllocCoTaskMem(gSizeOfDevMode);
 
                 /* Fill the DEVMODE structure */
-                const int DmOut = 2;
-
                 // A negative result means the driver could not fill the buffer.
-                if ((DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gPtrDevMode, PtrZero, DmOut) < 0) || (gPtrDevMode == System.IntPtr.Zero))
+                if ((DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gPtrDevMode, System.IntPtr.Zero, DM_OUT_BUFFER) < 0) || (gPtrDevMode == System.IntPtr.Zero))
                 {
                     /* failed to get the information. */
                     ReleasePrinter();
@@ -307,11 +302,11 @@ namespace WELROFEN.SpreadDXNet
                 gPInfo.pDevMode = gPtrDevMode;
             }
             //Prepeare to read back settings from the buffer
-            gIntError = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, System.IntPtr.Zero, NullPoint, 0);
+            gIntError = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, System.IntPtr.Zero, System.IntPtr.Zero, 0);
             //allocate the buffer
             this.gDevModeData = Marshal.AllocHGlobal(gIntError);
             //set gDevModeData to the buffer contents
-            gIntError = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gDevModeData, NullPoint, DM_OUT_BUFFER);
+            gIntError = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gDevModeData, System.IntPtr.Zero, DM_OUT_BUFFER);
             //set the contents to the DEVMODE type
             DEVMODE TmpDec = (DEVMODE)Marshal.PtrToStructure(gDevModeData, typeof(DEVMODE));
 
