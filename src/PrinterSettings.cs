@@ -308,7 +308,7 @@ namespace WELROFEN.SpreadDXNet
             //set gDevModeData to the buffer contents
             gIntError = DocumentProperties(System.IntPtr.Zero, this.gPrinter, PrinterName, gDevModeData, System.IntPtr.Zero, DM_OUT_BUFFER);
             //set the contents to the DEVMODE type
-            DEVMODE TmpDec = (DEVMODE)Marshal.PtrToStructure(gDevModeData, typeof(DEVMODE));
+            DEVMODE CurrentDevMode = (DEVMODE)Marshal.PtrToStructure(gDevModeData, typeof(DEVMODE));
 
             if (gNRet == 0 || gPrinter == System.IntPtr.Zero)
             {
@@ -324,7 +324,7 @@ namespace WELROFEN.SpreadDXNet
 
             // The returned value is a copy; changes to it reach the printer only through
             // ChangePrinterSettings, which writes back into gDevModeData.
-            return TmpDec;
+            return CurrentDevMode;
         }
 
         /// <summary>
